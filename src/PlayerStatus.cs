@@ -271,7 +271,7 @@ public class PlayerStatus : MonoBehaviour
 		RaycastHit hit;
 		if(Physics.Raycast(ray, out hit)) {
 			if(Global.selectMyNo >= 0) {
-				int meOwner = Global.IsMeOwner();
+				bool meOwner = Global.IsMeOwner();
 				float selectPosY = Global.GetPiecePosY(meOwner, Global.selectMyNo);
 
 				// 2D空間をビューポート座標に変換

@@ -1,0 +1,67 @@
+// Test helper: boots the game's scenes on the engine stand-in with fresh static state, its own
+// PlayerPrefs folder and a captured log, and reads what the screen shows.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+static class Game
+{
+	public static readonly string Root = FindRoot();
+	public static readonly List<string> Log = new List<string>();
+	static Dictionary<FieldInfo, object> initial;
+
+	static string FindRoot()
+	{
+		for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
+			if (Directory.Exists(Path.Combine(d.FullName, "scenes"))) return d.FullName;
+		throw new DirectoryNotFoundException("scenes");
+	}
+
+	// Starts a scene as a new launch of the app; configure sets build switches before the first frame.
+	public static void Boot(string scene, Action configure = null, string dataPath = null)
+	{
+		if (initial == null)
+			initial = typeof(Global).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition)
+				.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+				.Where(f => !f.IsLiteral && !f.IsInitOnly).ToDictionary(f => f, f => f.GetValue(null));
+		foreach (var pair in initial)
+			pair.Key.SetValue(null, pair.Value is Array a ? a.Clone() : pair.Value);
+		Log.Clear();
+		Player.Log = line => Log.Add(line);
+		Player.Japanese = false;
+		Player.DataPath = dataPath ?? NewDataPath();
+		configure?.Invoke();
+		Player.Boot(Root, scene, typeof(Global).Assembly);
+		Player.Frames(1);
+	}
+
+	public static string NewDataPath()
+	{
+		string path = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(path);
+		return path;
+	}
+
+	public static bool Active(string path) { return Player.Find(path) != null && Player.Find(path).activeInHierarchy; }
+	public static string Text(string path) { return Player.Find(path).GetComponent<Text>().text; }
+	public static T Get<T>(string path) where T : class { return Player.Find(path).GetComponent<T>(); }
+
+	public static void Click(string path)
+	{
+		string refusal = Player.Click(path);
+		Assert.True(refusal == null, refusal);
+	}
+
+	public static void NoException()
+	{
+		Assert.DoesNotContain(Log, l => l.Contains("Exception"));
+	}
+}
