@@ -57,7 +57,7 @@ namespace UnityEngine
 				string path = words[0];
 				int cut = path.LastIndexOf('/');
 				string parentPath = cut < 0 ? null : path.Substring(0, cut);
-				if (parentPath != null && skipped.Contains(parentPath) || !Condition(words))
+				if (parentPath != null && !byPath.ContainsKey(parentPath) && skipped.Contains(parentPath) || !Condition(words))
 				{
 					skipped.Add(path);
 					continue;
