@@ -488,7 +488,13 @@ public class Foul : MonoBehaviour {
 			Debug.Log("ファール時ボール位置修正 pos:" + Global.ball.position);
 		}
 
-		Global.step = Global.GameStep.Normal;
+		// 開始ボタン（FoulRPC）までプレイを止める
+		Global.isGameActive = false;
+		myCanvas.SetActive("DecideBox", true);
+		GUIBox.decideText.text = Global.SetLangText("ファール", "Foul");
+		if(Global.isPlayOnlineGame == false || Global.step == Global.GameStep.FoulOpponent) {
+			myCanvas.SetActive("DecideButton", true);
+		}
 		Global.nowPlayerTweenActive = false;
 		Global.nowCpuTweenActive = false;
 		Global.nowMoveBall = false;

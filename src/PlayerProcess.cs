@@ -530,6 +530,9 @@ public class PlayerProcess : MonoBehaviour {
     private void DefenseMove() {
         // コマが移動中でなかった場合
         if (!Global.nowPlayerTweenActive) {
+            // ファール時に戻す位置
+            Global.beforePiecePos = Global.MyPiece(Global.selectMyNo).position;
+            Global.beforePieceNo = Global.selectMyNo;
             iTween.MoveTo(Global.MyPiece(Global.selectMyNo).gameObject, iTween.Hash("position", pieceMoveEndPos, "time", 1.8f, "oncomplete", "StopPiece", "oncompletetarget", this.gameObject));
             // Allows one defensive move per touch release. TouchEnd re-enables it.
             Global.canDefenseMove = false;
