@@ -35,7 +35,10 @@ static class Game
 		foreach (var pair in initial)
 			pair.Key.SetValue(null, pair.Value is Array a ? a.Clone() : pair.Value);
 		Log.Clear();
-		Player.Log = line => Log.Add(line);
+		UnityEngine.Random.source = new System.Random(1);
+		string dump = Environment.GetEnvironmentVariable("TEST_LOG");
+		if (dump != null) File.WriteAllText(dump, "");
+		Player.Log = line => { Log.Add(line); if (dump != null) File.AppendAllText(dump, line + "\n"); };
 		Player.Japanese = false;
 		Player.DataPath = dataPath ?? NewDataPath();
 		configure?.Invoke();

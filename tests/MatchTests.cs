@@ -88,7 +88,6 @@ public class MatchTests
 	[Fact]
 	public void TheCpuShootsTowardThePlayersGoalAndDefendsInFrontOfTheBall()
 	{
-		UnityEngine.Random.source = new System.Random(3);
 		Kickoff(1);
 		Game.Flick(9, new Vector3(0f, 0f, 0.9f));
 		Player.Frames(2);
@@ -115,5 +114,236 @@ public class MatchTests
 		Assert.Equal(5f, Global.VsPiece(0).position.z);
 		Player.Frames(20);
 		Assert.Equal(new Vector3(0f, Global.PiecePosY, 5.6f), Global.VsPiece(0).position);
+	}
+
+	// Moves a piece or the ball; the CPU then picks its defender anew.
+	static void Place(Transform t, float x, float z)
+	{
+		t.position = new Vector3(x, t.position.y, z);
+		Global.cpuBeforeSelectPiece = false;
+	}
+
+	[Fact]
+	public void MyMovingPieceHittingACpuPieceChangesTheSideAndBouncesBoth()
+	{
+		Kickoff();
+		Transform mine = Game.Piece("myPiece1"), cpu = Game.Piece("clientPiece5");
+		Place(cpu, -2.4f, -2.6f);
+		Place(Game.Piece("myPiece5"), 2.0f, -1.0f);
+		Player.Frames(1);
+		Game.Flick(1, new Vector3(-2.4f, 0f, -1.2f));
+		Player.Frames(18);
+		Assert.Equal(Global.Side.Opponent, Global.gameSide);
+		Assert.True(Game.Active("Canvas/ShowChangeDefense"));
+		Player.Frames(30);
+		Assert.True(mine.position.z < -3.0f);
+		Assert.True(cpu.position.z > -2.4f);
+	}
+
+	[Fact]
+	public void MyDefenderTouchingTheBallIsAFoulAndStartRestoresThePositions()
+	{
+		Kickoff();
+		Global.noTouchTime = 9.9f;
+		Player.Frames(5);
+		Assert.Equal(Global.Side.Opponent, Global.gameSide);
+		Transform mine = Game.Piece("myPiece9");
+		Vector3 start = mine.position;
+		Game.Flick(9, new Vector3(0.9f, 0f, 0.7f));
+		Player.Frames(25);
+		Assert.Equal(Global.GameStep.FoulMe, Global.step);
+		Assert.True(Game.Active("Canvas/ShowFoul"));
+		Assert.Equal("Foul", Game.Text("Canvas/DecideBox/Text"));
+		Assert.False(Global.isGameActive);
+		Game.Click("Canvas/DecideButton");
+		Assert.Equal(start, mine.position);
+		Assert.Equal(Global.beforeBallPos, Global.ball.position);
+		Assert.True(Global.isGameActive);
+		Assert.False(Game.Active("Canvas/DecideBox"));
+		Game.NoException();
+	}
+
+	[Fact]
+	public void TheBallOverATouchLineGivesAThrowInThatTheCpuTakes()
+	{
+		Kickoff();
+		Place(Global.ball, 3.2f, -1.0f);
+		Player.Frames(1);
+		Game.Flick(8, new Vector3(4.2f, 0f, -0.2f));
+		Player.Frames(70);
+		Assert.Equal(Global.Side.Opponent, Global.throwinSide);
+		Assert.Equal("Opponent \n throw-in", Game.Text("Canvas/DecideBox/Text"));
+		Assert.Equal(3.88f, Global.ball.position.x);
+		Assert.Equal(Global.throwinLineZ, Global.ball.position.z);
+		Game.Click("Canvas/DecideButton");
+		Assert.Equal(Global.Side.Opponent, Global.gameSide);
+		Player.Frames(60);
+		Assert.True(Global.ball.position.x < 3.8f);
+		Game.NoException();
+	}
+
+	[Fact]
+	public void TheBallOverAGoalLineGivesAGoalKickOrACornerByWhoTouchedLast()
+	{
+		Kickoff();
+		Place(Global.ball, 2.5f, 4.9f);
+		Place(Game.Piece("clientPiece1"), 3.5f, 2.5f);
+		Place(Game.Piece("myPiece4"), 2.5f, 4.3f);
+		Player.Frames(1);
+		Game.Flick(4, new Vector3(2.5f, 0f, 6.0f));
+		Player.Frames(70);
+		Assert.Equal(Global.Side.Opponent, Global.goalkickSide);
+		Assert.Equal("Opponent \n Goal kick", Game.Text("Canvas/DecideBox/Text"));
+		Game.Click("Canvas/DecideButton");
+		Assert.Equal(Global.Side.Opponent, Global.gameSide);
+		Player.Frames(60);
+		Assert.True(Global.ball.position.z < 4.3f);
+
+		Kickoff();
+		Place(Global.ball, 2.5f, 4.9f);
+		Place(Game.Piece("clientPiece1"), 3.5f, 2.5f);
+		Place(Game.Piece("myPiece4"), 2.5f, 4.3f);
+		Player.Frames(1);
+		Game.Flick(4, new Vector3(2.5f, 0f, 6.0f));
+		Player.Frames(10);
+		Global.ballLastHitSide = Global.Side.Opponent;
+		Player.Frames(60);
+		Assert.Equal(Global.Side.My, Global.cornerkickSide);
+		Assert.Equal(new Vector3(3.8000002f, 0.03f, 5.7f), Global.ball.position);
+		Game.Click("Canvas/DecideButton");
+		Assert.Equal(Global.Side.My, Global.gameSide);
+		Assert.True(Global.isGameActive);
+	}
+
+	[Fact]
+	public void TheDebugRestartButtonsSetUpTheirRestarts()
+	{
+		Kickoff();
+		Game.Click("Canvas/CK");
+		Assert.Equal(Global.Side.My, Global.cornerkickSide);
+		Assert.Equal(1, Global.cornerkickPoint);
+		Global.cornerkickSide = Global.Side.No;
+		Game.Click("Canvas/GK");
+		Assert.Equal(new Vector3(3f, Global.PiecePosY, 1f), Global.VsPiece(2).position);
+		Game.Click("Canvas/TH");
+		Assert.Equal(6.8f, Global.ball.position.x);
+	}
+
+	[Fact]
+	public void AGoalCountsShowsOnTheScorePanelAndTheKickoffRestartsPlay()
+	{
+		Kickoff();
+		Place(Game.Piece("clientPiece2"), 3.0f, 2.0f);
+		Place(Global.ball, 0.6f, 4.9f);
+		Place(Game.Piece("myPiece9"), 0.6f, 4.3f);
+		Player.Frames(1);
+		Game.Flick(9, new Vector3(0.6f, 0f, 6.0f));
+		Player.Frames(60);
+		Assert.Equal(1, Global.playerScore);
+		Assert.Equal("1 - 0", Game.Text("Canvas/Score/ScoreText"));
+		Assert.Equal(Vector3.zero, Flat(Global.ball.position));
+		Assert.Equal(new Vector3(-0.9f, Global.PiecePosY, -0.7f), Game.Piece("myPiece9").position);
+		Assert.True(Game.Active("Canvas/KickoffButton"));
+		Game.Click("Canvas/KickoffButton");
+		Assert.True(Global.isPrepareKickoff);
+		Game.Click("Canvas/KickoffButton");
+		Assert.True(Global.isGameActive);
+		Assert.Equal(Global.Side.Opponent, Global.gameSide);
+		Game.NoException();
+	}
+
+	[Fact]
+	public void TheBallHittingAGoalFrameBouncesAway()
+	{
+		Kickoff();
+		Place(Game.Piece("clientPiece2"), 3.0f, 2.0f);
+		Place(Global.ball, 1.15f, 4.9f);
+		Place(Game.Piece("myPiece9"), 1.15f, 4.3f);
+		Player.Frames(1);
+		Game.Flick(9, new Vector3(1.15f, 0f, 6.0f));
+		Player.Frames(70);
+		Assert.Contains(Game.Log, l => l.StartsWith("GoalCollide ボールとゴールバー衝突時"));
+		Assert.True(Global.ball.position.z < 5.5f);
+		Assert.Equal(0, Global.playerScore);
+	}
+
+	[Fact]
+	public void TheCameraFollowsTheBallPansPinchesTiltsAndTheKeeperControlsWork()
+	{
+		Kickoff();
+		Transform cam = Global.mainCamera;
+		Vector3 gap = cam.position - Global.ball.position;
+		Game.Flick(9, new Vector3(0.9f, 0f, 0.9f));
+		Player.Frames(90);
+		Assert.True(Vector3.Distance(gap, cam.position - Global.ball.position) < 0.01f, (cam.position - Global.ball.position).ToString());
+
+		Vector3 before = cam.position;
+		Player.Tap(700, 60);
+		Player.Drag(700, 160);
+		Player.Release();
+		Assert.Equal(before.z - 1f, cam.position.z, 3);
+		Player.Pinch(50f);
+		Assert.Equal(before.y - 0.5f, cam.position.y, 3);
+
+		Player.Press("Canvas/Up");
+		Player.Frames(20);
+		Assert.Equal(50f, cam.eulerAngles.x, 1);
+		Assert.False(Game.Get<UnityEngine.UI.Image>("Canvas/Up").enabled);
+		Player.Release();
+		Player.Press("Canvas/Down");
+		Player.Frames(40);
+		Player.Release();
+		Assert.Equal(80f, cam.eulerAngles.x, 1);
+		Assert.False(Game.Get<UnityEngine.UI.Image>("Canvas/Down").enabled);
+		Assert.True(Game.Get<UnityEngine.UI.Image>("Canvas/Up").enabled);
+
+		Player.Slide("Canvas/GKSlider", 0.5f);
+		Assert.Equal(0.5f, Global.MyPiece(0).position.x);
+		Game.Click("Canvas/GKDefault");
+		Player.Frames(1);
+		Assert.Equal(new Vector3(0f, Global.PiecePosY, -5.6f), Global.MyPiece(0).position);
+		Assert.Equal(0f, Game.Get<UnityEngine.UI.Slider>("Canvas/GKSlider").value);
+	}
+
+	[Fact]
+	public void TenSecondsWithoutAMoveChangeTheSide()
+	{
+		Kickoff();
+		Player.Frames(295);
+		Assert.Equal(Global.Side.My, Global.gameSide);
+		Player.Frames(10);
+		Assert.Equal(Global.Side.Opponent, Global.gameSide);
+		Assert.True(Game.Active("Canvas/ShowChangeDefense"));
+	}
+
+	[Fact]
+	public void FullTimeShowsTheResultAndTheButtonLeadsHome()
+	{
+		Kickoff();
+		Global.opponentScore = 1;
+		Global.runTime = Global.GameTime - 0.05f;
+		Player.Frames(3);
+		Assert.True(Global.nowGameEnd);
+		Assert.False(Global.isGameActive);
+		Assert.Equal("Full time\nYou lose\n0 - 1", Game.Text("Canvas/DecideBox/Text"));
+		Assert.Equal("0:00", Game.Text("Canvas/Score/TimeText"));
+		Game.Click("Canvas/DecideButton");
+		Player.Frames(1);
+		Assert.Equal("GameStart", Player.Scene);
+	}
+
+	[Fact]
+	public void TheStopButtonAsksAndYesLeadsHome()
+	{
+		Kickoff();
+		Game.Click("Canvas/StopButton");
+		Assert.True(Game.Active("Canvas/GameBackMode"));
+		Game.Click("Canvas/GameBackMode/No");
+		Assert.False(Game.Active("Canvas/GameBackMode"));
+		Game.Click("Canvas/StopButton");
+		Game.Click("Canvas/GameBackMode/Yes");
+		Player.Frames(1);
+		Assert.Equal("GameStart", Player.Scene);
+		Assert.False(Global.isGameActive);
 	}
 }
