@@ -86,22 +86,19 @@ public class MatchTests
 	}
 
 	[Fact]
-	public void TheCpuShootsTowardThePlayersGoalAndDefendsInFrontOfTheBall()
+	public void TheCpuDefendsInFrontOfTheBallAndShootsTowardThePlayersGoal()
 	{
-		Kickoff(1);
-		Game.Flick(9, new Vector3(0f, 0f, 0.9f));
-		Player.Frames(2);
-		Assert.True(Global.nowMoveOpponent);
+		Kickoff(3);
+		Vector3[] before = Enumerable.Range(0, 11).Select(i => Global.VsPiece(i).position).ToArray();
+		Vector3 start = Global.MyPiece(1).position;
+		Game.Flick(1, start + new Vector3(-1.5f, 0f, 0.5f));
+		Player.Frames(20);
+		Assert.Contains(Enumerable.Range(1, 10), i => Global.VsPiece(i).position != before[i]
+			&& Global.VsPiece(i).position.z > 0.4f && Global.VsPiece(i).position.z < 1.6f && Mathf.Abs(Global.VsPiece(i).position.x) < 1.1f);
+		Player.Frames(60);
+		Assert.Equal(Global.Side.Opponent, Global.gameSide);
 		Player.Frames(90);
-		Vector3 ball = Global.ball.position;
-		Assert.Contains(Enumerable.Range(1, 10), i => Global.VsPiece(i).position.z > ball.z && Vector3.Distance(Flat(Global.VsPiece(i).position), Flat(ball)) < 2f
-			&& Global.VsPiece(i).position != new Vector3(Global.ClientDefaultPosX[i], Global.PiecePosY, Global.ClientDefaultPosZ[i]));
-
-		Global.gameSide = Global.Side.Opponent;
-		Global.isMyTurnMoveOneOver = false;
-		Vector3 before = Global.ball.position;
-		Player.Frames(90);
-		Assert.True(Global.ball.position.z < before.z - 0.3f);
+		Assert.True(Global.ball.position.z < -0.3f);
 		Game.NoException();
 	}
 
@@ -345,5 +342,102 @@ public class MatchTests
 		Player.Frames(1);
 		Assert.Equal("GameStart", Player.Scene);
 		Assert.False(Global.isGameActive);
+	}
+
+	static void Touch()
+	{
+		Player.Tap(700, 60);
+		Player.Release();
+	}
+
+	[Fact]
+	public void TheMatchTutorialStepsOnePerTapAndStopsTimeAtTheFirstAttackAndDefence()
+	{
+		Game.Boot("GameMain", () => { Global.containServerAccess = false; PlayerPrefs.SetString("Tutorial", "start"); });
+		Assert.True(Game.Active("Canvas/GuidePop/BalloonOffenseDefense"));
+		Player.Frames(10);
+		Assert.False(Game.Active("Canvas/KickoffBox"));
+		Touch();
+		Assert.True(Game.Active("Canvas/GuidePop/BalloonTime"));
+		Assert.False(Game.Active("Canvas/GuidePop/BalloonOffenseDefense"));
+		Touch();
+		Touch();
+		Assert.True(Game.Active("Canvas/GuidePop/MessageGameStart"));
+		Touch();
+		Assert.True(Game.Active("Canvas/KickoffBox"));
+		Game.Click("Canvas/KickoffButton");
+		Player.Frames(3);
+		Assert.True(Game.Active("Canvas/GuidePop/MessageOffense"));
+		Assert.Equal(0f, Time.timeScale);
+		Touch();
+		Assert.Equal(1f, Time.timeScale);
+
+		Vector3 start = Global.MyPiece(1).position;
+		Game.Flick(1, start + new Vector3(-1.5f, 0f, 0.5f));
+		Player.Frames(80);
+		Assert.True(Game.Active("Canvas/GuidePop/MessageDefense1"));
+		Assert.Equal(0f, Time.timeScale);
+		Touch();
+		Assert.True(Game.Active("Canvas/GuidePop/MessageDefense2"));
+		Touch();
+		Touch();
+		Assert.Equal(1f, Time.timeScale);
+		Assert.False(Global.isTutorial);
+		Assert.Equal("end", PlayerPrefs.GetString("Tutorial"));
+	}
+
+	[Fact]
+	public void DeermanUsesTheDeermanPiecesAndTheSettingSurvivesARestart()
+	{
+		string data = Game.NewDataPath();
+		System.Action teamBuild = () => { Global.gameType = 1; Global.containServerAccess = false; };
+		Game.Boot("GameStart", teamBuild, data);
+		Game.Click("Canvas/RalriRixTopView/GameStart");
+		Game.Click("Canvas/ModeSelect/GameDeerman");
+		Assert.Equal("ディアーマン:ON", Game.Text("Canvas/ModeSelect/GameDeerman/Text"));
+		Assert.True(Game.Active("Canvas/ModeSelect/DeerMans"));
+		Game.Click("Canvas/ModeSelect/Cpu");
+		Game.Click("Canvas/CPULevelSelect/Start");
+		Player.Frames(3);
+		Assert.Contains(Game.Log, l => l.StartsWith("owner:ownerDeerman"));
+		Assert.Equal(0f, Game.Piece("myPiece1").eulerAngles.x);
+
+		Game.Boot("GameStart", teamBuild, data);
+		Game.Click("Canvas/RalriRixTopView/GameStart");
+		Assert.True(Global.isDeerman);
+		Assert.Equal("ディアーマン:ON", Game.Text("Canvas/ModeSelect/GameDeerman/Text"));
+	}
+
+	[Fact]
+	public void InStaminaModeTheGaugeFallsWithAMoveAndRecoversAndATiredPieceReachesLess()
+	{
+		Game.Boot("GameMain", () => { Global.containServerAccess = false; Global.isParameter = true; });
+		Player.Frames(10);
+		Game.Click("Canvas/KickoffButton");
+		Assert.NotNull(Global.ball.GetComponent<BallProcess>());
+		Assert.Null(Global.ball.GetComponent<PlayerProcess>());
+		Material gauge = Game.Piece("myPiece1/StaminaGauge").renderer.materials[0];
+		Vector3 start = Global.MyPiece(1).position;
+		Game.Flick(1, start + new Vector3(-1.5f, 0f, 0.5f));
+		Player.Frames(2);
+		float tired = gauge.mainTextureOffset.x;
+		Assert.True(tired > 0f);
+		Player.Frames(60);
+		Assert.True(gauge.mainTextureOffset.x < tired);
+
+		System.Func<int, float> reach = no => {
+			Vector3 from = Global.MyPiece(no).position;
+			Vector2 at = Game.Screen(from);
+			Player.Tap(at.x, at.y);
+			Player.Drag(at.x - 100, at.y - 100);
+			float length = Vector3.Distance(PlayerStatus.pieceMoveEndPos, from);
+			Player.Drag(at.x, at.y);
+			Player.Release();
+			return length;
+		};
+		float fresh = reach(3);
+		typeof(PlayerStatus).GetField("nowPhysicalPower", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			.SetValue(Game.Piece("myPiece2").GetComponent<PlayerStatus>(), 4f);
+		Assert.Equal(0.8f, reach(2) / fresh, 2);
 	}
 }
