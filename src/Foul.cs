@@ -460,7 +460,7 @@ public class Foul : MonoBehaviour {
 			
 			// Online, the other peer restores its own piece, so this side only handles the CPU
 			// opponent.
-			if(!Global.isPlayOnlineGame) {
+			if(!Global.isPlayOnlineGame && Global.beforePieceNo >= 0) {
 				Global.VsPiece(Global.beforePieceNo).position = Global.beforePiecePos;
 				iTween.Stop (Global.VsPiece(Global.beforePieceNo).gameObject, "move");
 			}
@@ -470,8 +470,10 @@ public class Foul : MonoBehaviour {
 				StartCoroutine(Global.CloseTextBox(0.5f, "ShowFoul"));
 			}
 			
-			Global.MyPiece(Global.beforePieceNo).position = Global.beforePiecePos;
-			iTween.Stop (Global.MyPiece(Global.beforePieceNo).gameObject, "move");
+			if(Global.beforePieceNo >= 0) {
+				Global.MyPiece(Global.beforePieceNo).position = Global.beforePiecePos;
+				iTween.Stop (Global.MyPiece(Global.beforePieceNo).gameObject, "move");
+			}
 		}
 		Global.nowMoveMe = false;
 		Global.nowMoveOpponent = false;
