@@ -63,14 +63,7 @@ static class Game
 		Assert.True(refusal == null, refusal);
 	}
 
-	// The screen point above a place on the pitch, the inverse of the camera stand-in's mapping.
-	public static Vector2 Screen(Vector3 world)
-	{
-		Transform cam = Global.mainCamera;
-		Vector3 offset = Quaternion.Euler(0f, -cam.eulerAngles.y, 0f) * (world - cam.position);
-		float halfZ = Mathf.Max(cam.position.y, 0.5f) * 1.3f, halfX = halfZ * 720f / 1280f;
-		return new Vector2((offset.x / (2f * halfX) + 0.5f) * 720f, (offset.z / (2f * halfZ) + 0.5f) * 1280f);
-	}
+	public static Vector2 Screen(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
 
 	// Touches my piece, drags so that its aim ends at target, and lets go.
 	public static void Flick(int no, Vector3 target)

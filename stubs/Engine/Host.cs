@@ -186,7 +186,13 @@ namespace StandIn
 					case LineRenderer l: sb.Append(" line=" + string.Join("-", l.positions)); break;
 					case Renderer r: sb.Append(" renderer=" + (r.enabled ? "shown" : "hidden") + " material=" + r.material.name); break;
 					case Transform t when go.GetComponent<Collider>() != null || go.GetComponent<Camera>() != null:
-						sb.Append(" pos=" + t.position + " rot=" + t.eulerAngles); break;
+						sb.Append(" pos=" + t.position + " rot=" + t.eulerAngles);
+						if (Camera.main != null && go.GetComponent<Collider>() != null)
+						{
+							Vector3 screen = Camera.main.WorldToScreenPoint(t.position);
+							sb.Append(" screen=" + Math.Round(screen.x) + "," + Math.Round(screen.y));
+						}
+						break;
 				}
 			}
 			return sb.ToString();

@@ -31,6 +31,16 @@ namespace UnityEngine
 			return new Ray(new Vector3(pos.x + offset.x, pos.y, pos.z + offset.z), new Vector3(0f, -1f, 0f));
 		}
 
+		// The inverse of ScreenPointToRay for a point on the pitch.
+		public Vector3 WorldToScreenPoint(Vector3 position)
+		{
+			Vector3 pos = transform.position;
+			Vector3 offset = Quaternion.Euler(0f, -transform.eulerAngles.y, 0f) * (position - pos);
+			float halfZ = Mathf.Max(pos.y, 0.5f) * 1.3f;
+			float halfX = halfZ * Screen.width / Screen.height;
+			return new Vector3((offset.x / (2f * halfX) + 0.5f) * Screen.width, (offset.z / (2f * halfZ) + 0.5f) * Screen.height, 0f);
+		}
+
 		public Vector3 ScreenToViewportPoint(Vector3 position)
 		{
 			return new Vector3(position.x / Screen.width, position.y / Screen.height, position.z);
