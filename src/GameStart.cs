@@ -132,8 +132,8 @@ public class GameStart : MonoBehaviour {
 
 			//次の回復時間に達した場合
 			if(Global.nextEnergyTime <= 0 && Global.nextEnergyTime != -99999f && !nowEnergyPlus){
-				GameEnergyPlus();
 				nowEnergyPlus = true;
+				GameEnergyPlus();
 			}
 
 			//体力が最大未満なら

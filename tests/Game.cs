@@ -53,6 +53,40 @@ static class Game
 		return path;
 	}
 
+	static GameServer server;
+	public static int ServerPort;
+	public static readonly List<string> ServerLog = new List<string>();
+
+	// Starts a new stand-in game server on a free loopback port and points the game at it.
+	public static GameServer Server(Action<GameServer> configure = null)
+	{
+		server?.Stop();
+		ServerLog.Clear();
+		server = new GameServer { Log = line => { lock (ServerLog) ServerLog.Add(line); } };
+		configure?.Invoke(server);
+		var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		probe.Start();
+		ServerPort = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		server.Start(ServerPort);
+		Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:" + ServerPort);
+		return server;
+	}
+
+	// A first launch of the server build that makes an account; returns its PlayerPrefs folder.
+	public static string NewAccount(string name)
+	{
+		string data = NewDataPath();
+		Boot("GameStart", null, data);
+		Click("Canvas/RallanixTopView/GameStart");
+		Player.Frames(2);
+		Player.Type("Canvas/CreateUserBox/InputField", name);
+		Click("Canvas/CreateUserBox/SubmitButton");
+		Player.Frames(40);
+		Click("Canvas/TutorialConfirmBox/No");
+		return data;
+	}
+
 	public static bool Active(string path) { return Player.Find(path) != null && Player.Find(path).activeInHierarchy; }
 	public static string Text(string path) { return Player.Find(path).GetComponent<Text>().text; }
 	public static T Get<T>(string path) where T : class { return Player.Find(path).GetComponent<T>(); }
