@@ -3,10 +3,12 @@
 // pass on touches, keys and presses. Debug.Log lines are printed as they come.
 //   dotnet run --project example -- [first scene] [Global field=value ...]
 using System;
+using System.Collections.Concurrent;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using StandIn;
 using UnityEngine;
 
@@ -20,9 +22,21 @@ static class Program
 		Player.Boot(Root(), scene, typeof(Global).Assembly);
 		Player.Frames(1);
 		Console.WriteLine("> " + scene + " loaded; type commands (help lists them)");
-		string line;
-		while (!Player.QuitRequested && (line = Console.ReadLine()) != null)
+		// Lines are read aside. While connected to another player the game runs on in real time
+		// between commands, as a device would; otherwise it waits for the next command.
+		var input = new BlockingCollection<string>();
+		new Thread(() => {
+			string read;
+			while ((read = Console.ReadLine()) != null) input.Add(read);
+			input.CompleteAdding();
+		}) { IsBackground = true }.Start();
+		while (!Player.QuitRequested && !input.IsCompleted)
 		{
+			if (!input.TryTake(out string line, PhotonNetwork.connected ? 0 : 100))
+			{
+				if (PhotonNetwork.connected) Player.Frames(1);
+				continue;
+			}
 			string[] w = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
 			if (w.Length == 0 || w[0].StartsWith("#")) continue;
 			try

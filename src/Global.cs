@@ -31,7 +31,6 @@ public static class Global {
 	public const float PieceMoveSpeed = 3.5f;
 
 	static readonly string[] countries = { "Japan", "German", "Brazil", "Spain", "Italy", "France", "England", "Argentina" };
-	public static int CountryCount { get { return countries.Length; } }
 
 	// 試合の状態
 	public static bool isGameActive;

@@ -708,6 +708,7 @@ public class PlayerProcess : MonoBehaviour {
         // プレイヤー操作によるボール初動が終わったことを記録
         Global.isFirstReturnKick = false;  // スローイン中に開始位置に戻ってしまうことを防止
         Global.throwinLineZ = -100f;  // 微調整（ゴールキックライン上にあるスローインラインと判定されないように）
+        Global.isMyTurnMoveOneOver = true;
     }
 
     /// <summary>

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's player loop: the live scene, messages found by name,
-// coroutines and the order of one frame (scene load, Start, input, Update, tweens, physics
-// events, coroutines, end of frame).
+// coroutines and the order of one frame (scene load, Start, input, Update, tweens and physics
+// events in four steps, coroutines, end of frame).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,6 +16,7 @@ namespace UnityEngine
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
 
+		const int PhysicsSteps = 4;
 		internal static bool loading, buildingTemplate;
 		internal static string pendingScene, loadedScene = "";
 		internal static int frameCount;
@@ -36,6 +37,7 @@ namespace UnityEngine
 
 		internal static void Frame()
 		{
+			var clock = System.Diagnostics.Stopwatch.StartNew();
 			if (pendingScene != null)
 			{
 				string scene = pendingScene;
@@ -52,10 +54,16 @@ namespace UnityEngine
 				Invoke(mb, "Start", null);
 			}
 			Input.BeginFrame();
+			PhotonNetwork.Service();
 			foreach (MonoBehaviour mb in Behaviours())
 				if (mb.started && mb.enabled && !mb.destroyed && mb.gameObject.activeInHierarchy) Invoke(mb, "Update", null);
-			iTween.Step(Time.deltaTime);
-			Physics.Step();
+			// Tweens and contacts in finer steps, as a physics engine would, so that a moving piece
+			// meets the ball near its surface.
+			for (int i = 0; i < PhysicsSteps; i++)
+			{
+				iTween.Step(Time.deltaTime / PhysicsSteps);
+				Physics.Step();
+			}
 			StepCoroutines();
 			foreach (Action a in endOfFrame.ToArray()) a();
 			endOfFrame.Clear();
@@ -64,6 +72,9 @@ namespace UnityEngine
 			Input.EndFrame();
 			Time.time += Time.deltaTime;
 			frameCount++;
+			// With another player on the line, frames keep to real time.
+			int rest = (int)(Time.frameTime * 1000) - (int)clock.ElapsedMilliseconds;
+			if (PhotonNetwork.connected && rest > 0) System.Threading.Thread.Sleep(rest);
 		}
 
 		internal static List<MonoBehaviour> Behaviours()
