@@ -440,4 +440,25 @@ public class MatchTests
 			.SetValue(Game.Piece("myPiece2").GetComponent<PlayerStatus>(), 4f);
 		Assert.Equal(0.8f, reach(2) / fresh, 2);
 	}
+
+	[Fact]
+	public void TheTeamSelectOfTheGeneralBuildSetsBothTeamsForTheCpuMatch()
+	{
+		Game.Boot("GameStart", () => { Global.gameType = 0; Global.containServerAccess = false; });
+		Player.Frames(5);
+		Game.Click("Canvas/GeneralTopView/GameStart");
+		Game.Click("Canvas/ModeSelect/Cpu");
+		Game.Click("Canvas/CPULevelSelect/Start");
+		Player.Frames(1);
+		Assert.Equal("GameTeamSelect", Player.Scene);
+		Game.Click("Canvas/MyTeam/Team3");
+		Game.Click("Canvas/OpponentTeam/Team5");
+		Assert.Equal("TeamSelect/Flag/France", Game.Get<UnityEngine.UI.Image>("Canvas/OpponentTeam/Flag").sprite.name);
+		Game.Click("Canvas/Decide");
+		Player.Frames(12);
+		Assert.Equal("TeamMaterial/Spain", Game.Piece("myPiece5").renderer.material.name);
+		Assert.Equal("TeamMaterial/FranceAway", Game.Piece("clientPiece5").renderer.material.name);
+		Assert.Equal("TeamSelect/Flag/Spain", Game.Get<UnityEngine.UI.Image>("Canvas/Score/MyTeam").sprite.name);
+		Assert.Equal("TeamSelect/Flag/France", Game.Get<UnityEngine.UI.Image>("Canvas/Score/OpponentTeam").sprite.name);
+	}
 }

@@ -176,4 +176,19 @@ public class OnlineTests
 			Assert.Equal("GameStart", client.State("scene"));
 		}
 	}
+
+	[Fact]
+	public void SendingTheAppToTheBackgroundMidMatchResetsItAndTheOtherIsTold()
+	{
+		int relay = Board.StartRelay();
+		var (owner, client) = Match(relay);
+		using (owner)
+		using (client)
+		{
+			client.Send("click Canvas/KickoffButton", "pause", "frames 2");
+			Assert.Equal("GameStart", client.State("scene"));
+			Assert.Equal("False", client.State("isPlayOnlineGame"));
+			owner.WaitFor("対戦相手との接続が切れました");
+		}
+	}
 }
