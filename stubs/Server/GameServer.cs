@@ -20,6 +20,7 @@ public class GameServer
 	public int PremierItems = 3;
 	public string MinVersion = "1.0.0";
 	public string Message;
+	public string[] BundleAssets = { "TestSphere", "TestCube" };
 	public readonly List<(string title, string contents)> News = new List<(string, string)>();
 	public Func<DateTime> Clock = () => DateTime.UtcNow;
 	public Action<string> Log = Console.WriteLine;
@@ -62,7 +63,7 @@ public class GameServer
 			string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
 			string path = context.Request.Url.AbsolutePath.Trim('/');
 			string answer;
-			lock (gate) answer = Answer(path, HttpUtility.ParseQueryString(body));
+			lock (gate) answer = path.EndsWith(".unity3d") ? Bundle(path) : Answer(path, HttpUtility.ParseQueryString(body));
 			byte[] bytes = Encoding.UTF8.GetBytes(answer ?? "");
 			context.Response.StatusCode = answer == null ? 404 : 200;
 			context.Response.ContentType = "text/plain; charset=utf-8";
@@ -186,6 +187,13 @@ public class GameServer
 				return Json(new Dictionary<string, object> { ["result"] = true, ["nextScore"] = (to - user.Score).ToString(), ["nextRatio"] = ratio });
 		}
 		return null;
+	}
+
+	// An asset bundle here is a blank placeholder: the names of the assets it holds, one a line.
+	string Bundle(string path)
+	{
+		Log(path + " -> bundle " + string.Join(",", BundleAssets));
+		return string.Join("\n", BundleAssets);
 	}
 
 	static bool Known(string path)

@@ -1,6 +1,7 @@
 // Starts the stand-in game server (HTTP on 127.0.0.1) and the Photon relay. Options:
 //   --port N (8080)  --relay-port N (5055, the Photon relay)  --recovery SECONDS (60)  --max-energy N (5)  --premier N (3)
 //   --min-version V (1.0.0)  --message TEXT  --news "TITLE|CONTENTS" (repeatable)
+//   --bundle NAME,NAME (TestSphere,TestCube: the assets of the placeholder asset bundle)
 using System;
 using System.Threading;
 
@@ -22,6 +23,7 @@ static class Program
 				case "--premier": server.PremierItems = int.Parse(value); break;
 				case "--min-version": server.MinVersion = value; break;
 				case "--message": server.Message = value; break;
+				case "--bundle": server.BundleAssets = value.Split(','); break;
 				case "--news":
 					string[] parts = value.Split('|', 2);
 					server.News.Add((parts[0], parts.Length > 1 ? parts[1].Replace("\\n", "\n") : ""));
