@@ -25,6 +25,7 @@ class Board : IDisposable
 		foreach (string a in args) start.ArgumentList.Add(a);
 		start.Environment["GAME_DATA"] = Game.NewDataPath();
 		start.Environment["PHOTON_SERVER"] = "localhost:" + relayPort;
+		start.Environment["LANG"] = "C";
 		process = Process.Start(start);
 		process.StandardInput.AutoFlush = true;
 		process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
