@@ -92,24 +92,21 @@ public static class Global {
 
 	// 読み込まれたシーンのボール（タグ ball）
 	public static Transform ball {
-		get {
-			if (ballTransform == null) {
-				GameObject obj = GameObject.FindGameObjectWithTag("ball");
-				ballTransform = obj == null ? null : obj.transform;
-			}
-			return ballTransform;
-		}
+		get { return Tagged(ref ballTransform, "ball"); }
 	}
 
 	// 読み込まれたシーンのメインカメラ
 	public static Transform mainCamera {
-		get {
-			if (cameraTransform == null) {
-				GameObject obj = GameObject.FindGameObjectWithTag("MainCamera");
-				cameraTransform = obj == null ? null : obj.transform;
-			}
-			return cameraTransform;
+		get { return Tagged(ref cameraTransform, "MainCamera"); }
+	}
+
+	// シーンが変わって破棄されていたら探し直す
+	static Transform Tagged(ref Transform cache, string tag) {
+		if (cache == null) {
+			GameObject obj = GameObject.FindGameObjectWithTag(tag);
+			cache = obj == null ? null : obj.transform;
 		}
+		return cache;
 	}
 
 	// モード・オンライン・ユーザ

@@ -70,7 +70,6 @@ namespace UnityEngine
 		public int layer { get; set; }
 		public string tag { get { return objectTag; } set { objectTag = value; } }
 		public GameObject gameObject { get { return this; } }
-		public bool activeSelf { get { return active; } }
 		public bool activeInHierarchy
 		{
 			get { return active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
@@ -281,7 +280,6 @@ namespace UnityEngine
 		}
 
 		public Transform FindChild(string path) { return Find(path); }
-		public Transform GetChild(int index) { return children[index]; }
 
 		public IEnumerator GetEnumerator()
 		{

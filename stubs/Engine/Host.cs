@@ -43,8 +43,7 @@ namespace StandIn
 		// Presses a Button or Toggle as the EventSystem would; returns why it was refused, or null.
 		public static string Click(string path)
 		{
-			GameObject go = Find(path);
-			string refusal = Refusal(go, path);
+			string refusal = Refusal(path, out GameObject go);
 			if (refusal != null) return refusal;
 			var toggle = go.GetComponent<Toggle>();
 			var button = go.GetComponent<Button>();
@@ -64,8 +63,7 @@ namespace StandIn
 		// Holds a press on a UI element (its pointer-down binding) until Release.
 		public static string Press(string path)
 		{
-			GameObject go = Find(path);
-			string refusal = Refusal(go, path);
+			string refusal = Refusal(path, out GameObject go);
 			if (refusal != null) return refusal;
 			pressed = go;
 			EventSystem.pointerOverUI = true;
@@ -76,8 +74,7 @@ namespace StandIn
 
 		public static string Type(string path, string text)
 		{
-			GameObject go = Find(path);
-			string refusal = Refusal(go, path);
+			string refusal = Refusal(path, out GameObject go);
 			if (refusal != null) return refusal;
 			var field = go.GetComponent<InputField>();
 			if (field == null) return path + " is not an input field";
@@ -90,8 +87,7 @@ namespace StandIn
 		// Moves a Slider, or drags a ScrollRect to a vertical position and lets it go.
 		public static string Slide(string path, float value)
 		{
-			GameObject go = Find(path);
-			string refusal = Refusal(go, path);
+			string refusal = Refusal(path, out GameObject go);
 			if (refusal != null) return refusal;
 			var slider = go.GetComponent<Slider>();
 			var scroll = go.GetComponent<ScrollRect>();
@@ -110,8 +106,9 @@ namespace StandIn
 
 		static GameObject pressed;
 
-		static string Refusal(GameObject go, string path)
+		static string Refusal(string path, out GameObject go)
 		{
+			go = Find(path);
 			if (go == null) return path + " not found";
 			if (!go.activeInHierarchy) return path + " is hidden";
 			var selectable = go.GetComponent<Selectable>();

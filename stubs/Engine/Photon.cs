@@ -29,8 +29,6 @@ public class PhotonView : MonoBehaviour
 	internal Vector3 sentPosition;
 	internal Quaternion sentRotation;
 
-	public bool isMine { get { return ownerId == 0 || ownerId == PhotonNetwork.actorId; } }
-
 	public static PhotonView Get(Component component) { return component.GetComponent<PhotonView>(); }
 
 	public void RPC(string methodName, PhotonTargets target, params object[] parameters)
@@ -56,7 +54,6 @@ public class PhotonView : MonoBehaviour
 public class RoomInfo
 {
 	public string name { get; internal set; }
-	public int playerCount { get; internal set; }
 }
 
 public class PhotonPlayer
@@ -75,7 +72,6 @@ public static class PhotonNetwork
 	static readonly List<int> players = new List<int>();
 
 	public static bool connected { get { return client != null; } }
-	public static bool insideLobby { get; private set; }
 	public static bool inRoom { get; private set; }
 	public static bool isMasterClient { get { return inRoom && masterId == actorId; } }
 	public static int playerCount { get { return players.Count; } }
@@ -121,7 +117,7 @@ public static class PhotonNetwork
 		Debug.Log("PhotonNetwork Disconnect");
 		client.Close();
 		client = null;
-		insideLobby = inRoom = false;
+		inRoom = false;
 		players.Clear();
 	}
 
@@ -185,7 +181,6 @@ public static class PhotonNetwork
 		{
 			case "lobby":
 				actorId = (int)m["actor"];
-				insideLobby = true;
 				Rooms(m);
 				Runtime.Broadcast("OnJoinedLobby", null);
 				Runtime.Broadcast("OnReceivedRoomListUpdate", null);
@@ -239,7 +234,7 @@ public static class PhotonNetwork
 
 	static void Rooms(JsonObject m)
 	{
-		rooms = m["rooms"].AsArray().Select(r => new RoomInfo { name = (string)r["name"], playerCount = (int)r["players"] }).ToArray();
+		rooms = m["rooms"].AsArray().Select(r => new RoomInfo { name = (string)r["name"] }).ToArray();
 	}
 
 	// RPC arguments go as [type, value]: int, float, bool, string, Vector3, Quaternion, int[].

@@ -136,7 +136,7 @@ public class Relay
 	JsonArray RoomList()
 	{
 		return new JsonArray(rooms.Values.Where(r => r.Players.Count < RoomSize)
-			.Select(r => (JsonNode)new JsonObject { ["name"] = r.Name, ["players"] = r.Players.Count }).ToArray());
+			.Select(r => (JsonNode)new JsonObject { ["name"] = r.Name }).ToArray());
 	}
 
 	void Lobby()
