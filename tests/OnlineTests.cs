@@ -119,8 +119,9 @@ public class OnlineTests
 			client.Send("frames 100");
 			owner.WaitFor("^ボール移動開始");
 			client.WaitFor("BallMoveRPC|DistanceSendRPC");
-			string ballOnOwner = owner.Show("Ball"), ballOnClient = client.Show("Ball");
-			Assert.Equal(ballOnOwner.Substring(0, ballOnOwner.IndexOf(" rot=")), ballOnClient.Substring(0, ballOnClient.IndexOf(" rot=")));
+			Func<string, string> place = shown => shown.Substring(shown.IndexOf(" pos="), shown.IndexOf(" rot=") - shown.IndexOf(" pos="));
+			Assert.Equal(place(owner.Show("Ball")), place(client.Show("Ball")));
+			Assert.Equal(place(owner.Show("myPiece0")), place(client.Show("ownerPiece0")));
 			Flick(owner, "myPiece0", 0, -640);
 			owner.Send("frames 90");
 			client.Send("frames 90");
