@@ -36,9 +36,7 @@ static class Game
 			pair.Key.SetValue(null, pair.Value is Array a ? a.Clone() : pair.Value);
 		Log.Clear();
 		UnityEngine.Random.source = new System.Random(1);
-		string dump = Environment.GetEnvironmentVariable("TEST_LOG");
-		if (dump != null) File.WriteAllText(dump, "");
-		Player.Log = line => { Log.Add(line); if (dump != null) File.AppendAllText(dump, line + "\n"); };
+		Player.Log = line => Log.Add(line);
 		Player.Japanese = false;
 		Player.DataPath = dataPath ?? NewDataPath();
 		configure?.Invoke();
