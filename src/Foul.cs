@@ -264,8 +264,7 @@ public class Foul : MonoBehaviour {
 		
 		
 		if(Global.goalkickSide != Global.Side.No && nowGoalkick) {
-			// This check runs every frame until GoalKickWait clears nowGoalkick after 0.2 s, so
-			// several coroutines can be started for one goal kick.
+			nowGoalkick = false;
 			StartCoroutine(GoalKickWait());
 		}
 		

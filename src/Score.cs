@@ -52,6 +52,7 @@ public class Score : MonoBehaviour {
 		Global.isMyTurnMoveOneOver = false;
 		Global.noTouchTime = 0f;
 		Global.throwinLineZ = -100f;
+		Global.goalLineOutPoint = 0;
 
 		iTween.Stop(Global.ball.gameObject, "move");
 		Global.BallSpeedZero();

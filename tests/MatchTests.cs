@@ -15,6 +15,12 @@ public class MatchTests
 
 	static Vector3 Flat(Vector3 v) { return new Vector3(v.x, 0f, v.z); }
 
+	// Runs frames until a restart box shows, so that its button is pressed at once.
+	static void UntilDecideBox()
+	{
+		for (int i = 0; i < 100 && !Game.Active("Canvas/DecideBox"); i++) Player.Frames(1);
+	}
+
 	[Fact]
 	public void StartFromTheLevelSelectSetsUpTheFormationAndKickoff()
 	{
@@ -177,6 +183,19 @@ public class MatchTests
 		Player.Frames(60);
 		Assert.True(Global.ball.position.x < 3.8f);
 		Game.NoException();
+
+		// Out beside the corner flag: the restart sets the ball on the field and its button starts play.
+		Kickoff();
+		Place(Global.ball, 3.4f, 5.5f);
+		Place(Game.Piece("myPiece8"), 3.02f, 5.18f);
+		Place(Game.Piece("clientPiece1"), 0f, 2.5f);
+		Player.Frames(1);
+		Game.Flick(8, new Vector3(4.17f, 0f, 6.14f));
+		UntilDecideBox();
+		Assert.False(Global.IsBallOutOfField());
+		Game.Click("Canvas/DecideButton");
+		Player.Frames(10);
+		Assert.True(Global.isGameActive);
 	}
 
 	[Fact]
@@ -188,12 +207,13 @@ public class MatchTests
 		Place(Game.Piece("myPiece4"), 2.5f, 4.3f);
 		Player.Frames(1);
 		Game.Flick(4, new Vector3(2.5f, 0f, 6.0f));
-		Player.Frames(70);
+		UntilDecideBox();
 		Assert.Equal(Global.Side.Opponent, Global.goalkickSide);
 		Assert.Equal("Opponent \n Goal kick", Game.Text("Canvas/DecideBox/Text"));
 		Game.Click("Canvas/DecideButton");
 		Assert.Equal(Global.Side.Opponent, Global.gameSide);
 		Player.Frames(60);
+		Assert.False(Game.Active("Canvas/DecideBox"));
 		Assert.True(Global.ball.position.z < 4.3f);
 
 		Kickoff();
@@ -230,6 +250,8 @@ public class MatchTests
 	public void AGoalCountsShowsOnTheScorePanelAndTheKickoffRestartsPlay()
 	{
 		Kickoff();
+		Place(Global.ball, 2.0f, 5.69f);
+		Player.Frames(1);
 		Place(Game.Piece("clientPiece2"), 3.0f, 2.0f);
 		Place(Global.ball, 0.6f, 4.9f);
 		Place(Game.Piece("myPiece9"), 0.6f, 4.3f);
@@ -246,6 +268,10 @@ public class MatchTests
 		Game.Click("Canvas/KickoffButton");
 		Assert.True(Global.isGameActive);
 		Assert.Equal(Global.Side.Opponent, Global.gameSide);
+		// The goal-line sensor the ball brushed before the goal gives no restart afterwards.
+		Place(Global.ball, 0.5f, 5.75f);
+		Player.Frames(10);
+		Assert.False(Game.Active("Canvas/DecideBox"));
 		Game.NoException();
 	}
 
