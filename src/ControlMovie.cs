@@ -51,7 +51,7 @@ public class ControlMovie : MonoBehaviour
 	}
 
 	void ShowGameView(bool isShow) {
-		this.myCanvas.SetActive ("GeneralTopView", isShow);
+		this.myCanvas.SetActive (Global.TopView(), isShow);
 		this.myCanvas.SetActive ("BackImage", isShow);
 	}
 }

@@ -350,8 +350,13 @@ public class GameStart : MonoBehaviour {
 	public void OnRetryServer(){
 		//リトライ処理
 		myCanvas.SetActive("ServerErrorBox",false);
-		// Retry restarts at the user check, which reloads status after it.
-		CheckUserForServer();
+		// On the start screen the version check is what failed; elsewhere Retry restarts at the
+		// user check, which reloads status after it.
+		if(Application.loadedLevelName == Global.Scenes.GameStart.ToString()){
+			AppVersionCheck();
+		}else{
+			CheckUserForServer();
+		}
 		
 	}
 	

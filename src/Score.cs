@@ -9,6 +9,7 @@ public class Score : MonoBehaviour {
 
 	MyCanvas myCanvas;
 	KickOff kickOff;
+	System.Action sendResult;
 	PhotonView photonView;
 	Text scoreText;
 	Text timeText;
@@ -150,11 +151,18 @@ public class Score : MonoBehaviour {
 		form.AddField("playerScore", Global.playerScore);
 		form.AddField("opponentScore", Global.opponentScore);
 		form.AddField("code", code);
-		StartCoroutine(Global.UrlLoad(form, "game/result", myCanvas, (www) => {
+		sendResult = () => StartCoroutine(Global.UrlLoad(form, "game/result", myCanvas, (www) => {
 			Debug.Log("試合結果送信 サーバ読み込み成功 url:" + www.url + " 結果:" + www.text);
 			if (isQuit) {
 				Global.LoadBackHomeScene();
 			}
 		}));
+		sendResult();
+	}
+
+	// ServerErrorBox の Retry：同じ試合結果をもう一度送る
+	public void OnRetryServer() {
+		myCanvas.SetActive("ServerErrorBox", false);
+		sendResult();
 	}
 }

@@ -39,16 +39,17 @@ public class ExtrasTests
 	[Fact]
 	public void TheIntroMovieHidesTheBannerAndTheTopViewWhileTheScreenTurns()
 	{
-		Game.Boot("GameStart", () => Global.gameType = 0);
+		Game.Boot("GameStart", () => Global.gameType = 1);
 		Assert.Equal(new[] { "AdMob HideBanner", "Screen.orientation LandscapeLeft", "Handheld.PlayFullScreenMovie hoge.mov Full" },
 			Game.Log.SkipWhile(l => l != "UTNotifications SetBadge 0").Skip(1).Take(3));
 		Player.Frames(2);
-		Assert.False(Game.Active("Canvas/GeneralTopView"));
+		Assert.False(Game.Active("Canvas/RalriRixTopView"));
 		Assert.False(Game.Active("Canvas/BackImage"));
 		Assert.Equal(ScreenOrientation.LandscapeLeft, Screen.orientation);
 		Player.Frames(3);
 		Assert.Equal(ScreenOrientation.Portrait, Screen.orientation);
-		Assert.True(Game.Active("Canvas/GeneralTopView"));
+		Assert.True(Game.Active("Canvas/RalriRixTopView"));
+		Assert.False(Game.Active("Canvas/GeneralTopView"));
 		Assert.True(Game.Active("Canvas/BackImage"));
 	}
 

@@ -53,7 +53,7 @@ public class MyPageTests
 	{
 		Game.Server(s => { s.MinVersion = "2.0.0"; s.Message = "Maintenance tonight"; });
 		Game.Boot("GameStart");
-		Player.Frames(1);
+		Player.Frames(5);
 		Assert.True(Game.Active("Canvas/ServerCautionBox"));
 		Assert.StartsWith("A new version is out.", Game.Text("Canvas/ServerCautionBox/ErrorBox/Text"));
 		Assert.False(Game.Active("Canvas/ServerCautionBox/Close"));
@@ -128,6 +128,7 @@ public class MyPageTests
 		RegisterMail("taro@example.com", "abc123");
 
 		Game.Boot("GameStart");
+		Player.Frames(5);
 		Game.Click("Canvas/RallanixTopView/TopView/Login");
 		Assert.True(Game.Active("Canvas/RallanixTopView/LoginBox"));
 		Player.Type("Canvas/RallanixTopView/LoginBox/MailInputField", "taro@example.com");
@@ -367,6 +368,17 @@ public class MyPageTests
 		GameServer server = Game.Server();
 		string data = Game.NewAccount("Taro");
 		server.Stop();
+		Game.Boot("GameStart", null, data);
+		Player.Frames(1);
+		Assert.True(Game.Active("Canvas/ServerErrorBox"));
+		server.Start(Game.ServerPort);
+		Game.ServerLog.Clear();
+		Game.Click("Canvas/ServerErrorBox/Retry");
+		Assert.False(Game.Active("Canvas/ServerErrorBox"));
+		Assert.Contains(Game.ServerLog, l => l.StartsWith("version/check"));
+		Game.NoException();
+
+		server.Stop();
 		Launch(data);
 		Assert.True(Game.Active("Canvas/ServerErrorBox"));
 		server.Start(Game.ServerPort);
@@ -375,6 +387,24 @@ public class MyPageTests
 		Assert.False(Game.Active("Canvas/ServerErrorBox"));
 		Assert.Equal("Taro", Game.Text("Canvas/Header/GameRank/UserName"));
 		Assert.Equal(5f, Game.Get<Slider>("Canvas/Header/GameEnergy").value);
+
+		// A quit whose report fails stays in the match until Retry sends it.
+		Game.Click("Canvas/MypageTabImage/Tab1");
+		Game.Click("Canvas/CPUTab/Start");
+		Player.Frames(13);
+		Game.Click("Canvas/KickoffButton");
+		server.Stop();
+		Game.Click("Canvas/StopButton");
+		Game.Click("Canvas/GameBackMode/Yes");
+		Player.Frames(1);
+		Assert.True(Game.Active("Canvas/ServerErrorBox"));
+		Assert.Equal("GameMain", Player.Scene);
+		server.Start(Game.ServerPort);
+		Game.ServerLog.Clear();
+		Game.Click("Canvas/ServerErrorBox/Retry");
+		Player.Frames(1);
+		Assert.Contains(Game.ServerLog, l => l.StartsWith("game/result -> true"));
+		Assert.Equal("GameMypage", Player.Scene);
 	}
 
 	static void Touch()

@@ -18,7 +18,9 @@ namespace UnityEngine
 
 	public class WWW : IDisposable
 	{
-		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+		// A new connection for each request: the stand-in server's HttpListener closes a kept-alive
+		// connection 15 s after its last request, and a request sent on it just then was lost.
+		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10), DefaultRequestHeaders = { ConnectionClose = true } };
 		public string url { get; private set; }
 		public string text { get; private set; } = "";
 		public string error { get; private set; }
