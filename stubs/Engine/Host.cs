@@ -181,7 +181,11 @@ namespace StandIn
 					case ScrollRect s: sb.Append(" scroll=" + s.verticalNormalizedPosition.ToString(CultureInfo.InvariantCulture)); break;
 					case RectTransform r: sb.Append(" size=" + r.sizeDelta); break;
 					case LineRenderer l: sb.Append(" line=" + string.Join("-", l.positions)); break;
-					case Renderer r: sb.Append(" renderer=" + (r.enabled ? "shown" : "hidden") + " material=" + r.material.name + " offset=" + r.material.mainTextureOffset.x.ToString("F3", CultureInfo.InvariantCulture) + "," + r.material.mainTextureOffset.y.ToString("F3", CultureInfo.InvariantCulture)); break;
+					case Renderer r:
+						Vector2 offset = r.material.mainTextureOffset;
+						sb.Append(" renderer=" + (r.enabled ? "shown" : "hidden") + " material=" + r.material.name
+							+ " offset=" + offset.x.ToString("F3", CultureInfo.InvariantCulture) + "," + offset.y.ToString("F3", CultureInfo.InvariantCulture));
+						break;
 					case Transform t when go.GetComponent<Collider>() != null || go.GetComponent<Camera>() != null:
 						sb.Append(" pos=" + t.position + " rot=" + t.eulerAngles);
 						if (Camera.main != null && go.GetComponent<Collider>() != null)
