@@ -628,10 +628,9 @@ public class ButtonActions : MonoBehaviour
 
                 string fileName = System.DateTime.Now.ToString("yyyyMMddhhmmssfff") + ".png";
                 // The share box is hidden for the capture. CaptureScreenshot writes the file after
-                // the frame finishes, so the file is polled for below.
+                // the frame finishes, so the file is polled for below and the box comes back then.
                 myCanvas.SetActive("SNSBox", false);
                 Application.CaptureScreenshot(fileName);
-                myCanvas.SetActive("SNSBox", true);
                 string text = Global.SetLangText("Flick Table Soccer 試合結果 ", "Flick Table Soccer App. Result");
                 string url = "share.example/ohajiki_soccer/flick.html";
                 // The screenshot ends up under persistentDataPath, which is why only a bare file
@@ -651,6 +650,7 @@ public class ButtonActions : MonoBehaviour
                         }
                         yield return null;
                 }
+                myCanvas.SetActive("SNSBox", true);
                 if (!isTimeout) {
                         // 0 selects Twitter, 1 selects Facebook, and any other value selects LINE.
                         if (snsType == 0) {

@@ -63,6 +63,7 @@ public class ExtrasTests
 		Global.runTime = Global.GameTime;
 		Player.Frames(1);
 		Game.Click("Canvas/SNSBox/Line");
+		Assert.False(Game.Active("Canvas/SNSBox"));
 		Player.Frames(2);
 		string post = Game.Log.Single(l => l.StartsWith("SocialConnector PostMessage Line "));
 		string image = post.Substring(post.IndexOf(" image:") + 7);
