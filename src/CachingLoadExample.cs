@@ -7,7 +7,7 @@ using System.Collections;
 public class CachingLoadExample : MonoBehaviour
 {
 		// Use this for initialization
-		void Start ()
+		IEnumerator Start ()
 		{
 				//強制的にキャッシュを削除する場合
 				Caching.CleanCache ();
@@ -15,9 +15,9 @@ public class CachingLoadExample : MonoBehaviour
 				// The cache is cleared at start, so every run downloads again.
 				string url = "https://assets.example/testCube.unity3d.android.unity3d";
 				Debug.Log ("CachingLoadExample開始 url:" + url);
-				// Both coroutines load the same URL and version at the same time, but look for
-				// different asset names.
-				StartCoroutine (DownloadAndCache ("TestSphere", url, 1)); //バージョンを変えないでURLを生成し続けるとエラーになる
+				// Both coroutines load the same URL and version, one after the other, because the
+				// engine refuses a bundle that is still loaded. They look for different asset names.
+				yield return StartCoroutine (DownloadAndCache ("TestSphere", url, 1)); //バージョンを変えないでURLを生成し続けるとエラーになる
 				StartCoroutine (DownloadAndCache ("TestCube", url, 1)); //バージョンを変えないでURLを生成し続けるとエラーになる
 		}
 
@@ -56,7 +56,7 @@ public class CachingLoadExample : MonoBehaviour
 								bundle.Unload (false);
 						}
 				}
-				Debug.Log (Caching.IsVersionCached (url, 1)); // Caching.IsVersionCachedはバージョンが異なればfalseを返す
+				Debug.Log (Caching.IsVersionCached (url, version)); // Caching.IsVersionCachedはバージョンが異なればfalseを返す
 				Debug.Log ("DownloadAndCache end");
 		}
 }

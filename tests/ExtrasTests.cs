@@ -81,7 +81,7 @@ public class ExtrasTests
 		try
 		{
 			Game.Boot("CachingLoadExample");
-			Player.Frames(2);
+			Player.Frames(4);
 			Assert.Equal("TestSphere", Player.Find("TestSphere").name);
 			Assert.Contains("AssetBundleに該当のAssetがありません name:TestCube", Game.Log);
 			Assert.Equal(2, Game.Log.Count(l => l == "True"));

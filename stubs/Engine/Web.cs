@@ -64,7 +64,13 @@ namespace UnityEngine
 
 		public static WWW LoadFromCacheOrDownload(string url, int version)
 		{
-			if (Caching.bundles.TryGetValue((url, version), out AssetBundle cached)) return new WWW(url, cached);
+			if (Caching.bundles.TryGetValue((url, version), out AssetBundle cached))
+			{
+				// As Unity does, a bundle that is loaded and not yet unloaded is refused.
+				if (cached.loaded) return new WWW(url, (AssetBundle)null) { error = "Cannot load cached AssetBundle: it is already loaded" };
+				cached.loaded = true;
+				return new WWW(url, cached);
+			}
 			var www = new WWW(url);
 			if (www.error == null)
 			{
@@ -81,6 +87,7 @@ namespace UnityEngine
 	public class AssetBundle : Object
 	{
 		readonly List<string> names;
+		internal bool loaded = true;
 
 		internal AssetBundle(string content)
 		{
@@ -96,7 +103,7 @@ namespace UnityEngine
 			return new GameObject(name, true);
 		}
 
-		public void Unload(bool unloadAllLoadedObjects) { }
+		public void Unload(bool unloadAllLoadedObjects) { loaded = false; }
 	}
 
 	public static class Caching
