@@ -778,6 +778,7 @@ public class Foul : MonoBehaviour {
 		}
 		
 		Global.throwinSide = Global.Side.No;
+		Global.ball.rigidbody.isKinematic = false;
 		Global.isGameActive = true;
 		
 		myCanvas.SetActive("DecideBox", false);
@@ -847,6 +848,7 @@ public class Foul : MonoBehaviour {
 		}
 		Global.cornerkickSide = Global.Side.No;
 		
+		Global.ball.rigidbody.isKinematic = false;
 		Global.isGameActive = true;
 		
 		myCanvas.SetActive("DecideBox", false);

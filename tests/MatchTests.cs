@@ -180,6 +180,7 @@ public class MatchTests
 		Assert.Equal(Global.throwinLineZ, Global.ball.position.z);
 		Game.Click("Canvas/DecideButton");
 		Assert.Equal(Global.Side.Opponent, Global.gameSide);
+		Assert.False(Global.ball.rigidbody.isKinematic);
 		Player.Frames(60);
 		Assert.True(Global.ball.position.x < 3.8f);
 		Game.NoException();
@@ -230,6 +231,7 @@ public class MatchTests
 		Game.Click("Canvas/DecideButton");
 		Assert.Equal(Global.Side.My, Global.gameSide);
 		Assert.True(Global.isGameActive);
+		Assert.False(Global.ball.rigidbody.isKinematic);
 	}
 
 	[Fact]
