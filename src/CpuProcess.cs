@@ -324,14 +324,15 @@ public class CpuProcess : MonoBehaviour
                             if (goalkickPieceRigidbody.SweepTest(direction, out hit, 100) &&
                                 hit.collider.gameObject.tag == "ball")
                             {
-                                // The piece is moved to where the sweep touches the ball so
-                                // targetVec is the direction from that contact point to the ball.
+                                // targetVec is the direction from the contact point to the ball.
+                                // MovePosition takes effect only at the physics step, so the point
+                                // is read from the hit.
                                 goalkickPieceRigidbody.MovePosition(hit.point);
-                                Vector3 targetVec = CpuPos - goalkickPieceRigidbody.position;
+                                Vector3 targetVec = CpuPos - hit.point;
                                 
                                 // ボールに向かうベクトルaimVecと標的に向かうベクトルtargetVecとの
                                 // 向きの差が最小であるベクトルから方向を決める
-                                float angleDir = Vector3.Angle(aimVec, targetVec);
+                                float angleDir = Vector3.Angle(new Vector3(aimVec.x, 0f, aimVec.y), targetVec);
                                 // Only directions where the ball would travel toward negative z
                                 // (the player's goal side) by more than 0.04 are candidates; the
                                 // smallest angle to aimVec wins.
@@ -340,14 +341,14 @@ public class CpuProcess : MonoBehaviour
                                    
                                     // Directions that push the ball across the centre line in x
                                     // are kept in ballVec; the others go to BallVec_goal as a
-                                    // fallback.
+                                    // fallback, each the smallest angle of its kind.
                                     if ((CpuPos.x > 0 && targetVec.x < 0) ||
                                         (CpuPos.x < 0 && targetVec.x > 0))
                                     {
                                         targetAngle_ball = Mathf.Abs(angleDir);
                                         ballVec = direction;
                                     }
-                                    else
+                                    else if (Mathf.Abs(angleDir) < targetAngle_ball_notX)
                                     {
                                         targetAngle_ball_notX = Mathf.Abs(angleDir);
                                         BallVec_goal = direction;
@@ -366,13 +367,13 @@ public class CpuProcess : MonoBehaviour
                         }
                         // ballVec still equal to its start value means no crossing direction was
                         // found, so the non-crossing best is used. If there is none either, the
-                        // raw vector gets a small x/z jitter.
+                        // raw vector gets a small x/z jitter and is made a unit direction.
                         if(ballVec == CpuPos - selectVsTransform.position){
                             if(ballVec != BallVec_goal){
                                 ballVec = BallVec_goal; 
                             }else{
 
-                                ballVec = new Vector3(ballVec.x + Random.Range(-0.03f, 0.03f), ballVec.y, ballVec.z + Random.Range(-0.03f, 0.03f)); 
+                                ballVec = new Vector3(ballVec.x + Random.Range(-0.03f, 0.03f), ballVec.y, ballVec.z + Random.Range(-0.03f, 0.03f)).normalized; 
                             }
                         }
                         // The piece overshoots the ball by 30%: a unit direction (0,0,-1) with the
@@ -769,7 +770,7 @@ public class CpuProcess : MonoBehaviour
                 -3, -2.5f, -2, -1.5f, -1, -0.5f, 0, 0.5f, 1, 1.5f, 2, 2.5f, 3
             };
             goalPosList = new List<float>();
-            for (int i = 1; i < goalLinePosXList.Count; i++)
+            for (int i = 0; i < goalLinePosXList.Count; i++)
             {
 
                 // Lines start behind the goal at z -8. A goal x counts only if the first thing hit
@@ -848,7 +849,7 @@ public class CpuProcess : MonoBehaviour
         this.gameObject.layer = LayerMask.NameToLayer("Ignore Raycast");
 
         // Each time a piece blocks the line, the random x range widens by 0.1 on each side. The
-        // loop ends only when a linecast hits nothing.
+        // loop ends when a linecast hits nothing or something other than a piece.
         while(true){
             shotBallPos_x = UnityEngine.Random.Range(min - random_add , max + random_add);
             Vector3 checkBallPos = new Vector3(shotBallPos_x, 0.03f, shotBallPos_z);
@@ -860,6 +861,7 @@ public class CpuProcess : MonoBehaviour
                     random_add = random_add + 0.1f;
                     continue;
                 }
+                break;
             }
             else
             {

@@ -91,6 +91,14 @@ public class MatchTests
 		Assert.Contains("攻撃側チェンジ", Game.Text("Canvas/ExplainBox/Text"));
 	}
 
+	// Runs frames until a line starting with prefix is logged and returns the x and z it gives.
+	static Vector3 Logged(string prefix)
+	{
+		for (int i = 0; i < 90 && !Game.Log.Any(l => l.StartsWith(prefix)); i++) Player.Frames(1);
+		var m = System.Text.RegularExpressions.Regex.Matches(Game.Log.First(l => l.StartsWith(prefix)), @"-?[\d.]+(E-?\d+)?");
+		return new Vector3(float.Parse(m[0].Value), 0f, float.Parse(m[1].Value));
+	}
+
 	[Fact]
 	public void TheCpuDefendsInFrontOfTheBallAndShootsTowardThePlayersGoal()
 	{
@@ -103,9 +111,20 @@ public class MatchTests
 			&& Global.VsPiece(i).position.z > 0.4f && Global.VsPiece(i).position.z < 1.6f && Mathf.Abs(Global.VsPiece(i).position.x) < 1.1f);
 		Player.Frames(60);
 		Assert.Equal(Global.Side.Opponent, Global.gameSide);
-		Player.Frames(90);
+		// The CPU's kick sends the ball along the line to the point it aims at.
+		Vector3 target = Logged("ボールショットコース"), from = Flat(Global.ball.position);
+		Vector3 aim = target - from, shot = Logged("ボールのiTween移動開始") - from;
+		Assert.True(Vector3.Angle(aim, shot) < 3f, "aim " + aim + " shot " + shot);
+		Player.Frames(60);
 		Assert.True(Global.ball.position.z < -0.3f);
 		Game.NoException();
+
+		// With no piece behind the ball, the nearest one runs on past it by 30% of its distance.
+		Kickoff(3);
+		Place(Global.ball, 2.5f, 5f);
+		Global.noTouchTime = 9.9f;
+		Vector3 piece = Enumerable.Range(0, 11).Select(i => Flat(Global.VsPiece(i).position)).OrderBy(p => Vector3.Distance(p, Flat(Global.ball.position))).First();
+		Assert.Equal(1.3f, Vector3.Distance(Logged("CPUの攻撃時iTween移動開始"), piece) / Vector3.Distance(new Vector3(2.5f, 0f, 5f), piece), 1);
 	}
 
 	[Fact]

@@ -95,9 +95,10 @@ namespace UnityEngine
 		internal Vector3? moveTo;
 		Vector3 moveFrom;
 
+		// As in Unity, a MovePosition does not show here before the physics step.
 		public Vector3 position
 		{
-			get { return moveTo ?? transform.position; }
+			get { return transform.position; }
 			set { transform.position = value; moveTo = null; }
 		}
 
