@@ -134,16 +134,16 @@ public class FingerAction : MonoBehaviour {
 		}
 		
 		float deltaX = -deltaMove.x;
+		// 敵サイドに向いているとき
+		if(Global.IsMeClient() && !Global.isSetupOnlineGame)
+		{
+			deltaX = deltaMove.x;
+		}
 		float camX = cameraPos.x;
 		// Horizontal panning stops at |x| > 5 when moving outward; if the camera has drifted past
 		// 5.3 it snaps back to x = 0.
 		if(!(camX < -5 && deltaX < 0 || camX > 5 && deltaX > 0))
 		{
-			// 敵サイドに向いているとき
-			if(Global.IsMeClient() && !Global.isSetupOnlineGame)
-			{
-				deltaX = deltaMove.x;
-			}
 			// Horizontal movement is halved relative to depth (divided by 200 instead of 100).
 			cameraPos += new Vector3(deltaX/200, 0, 0);
 		}

@@ -62,6 +62,11 @@ public class OnlineTests
 			Assert.Contains("pos=(0.9, 0.2, -0.7)", client.Show("ownerPiece10"));
 			Assert.Contains("mesh=\"No.4\"", client.Show("myPiece4/Number"));
 			Assert.Contains("sprite=TeamSelect/Flag/Japan", client.Show("Canvas/Score/OpponentTeam"));
+			// The client looks from the other end: a drag pans its camera mirrored, up to x 5.
+			client.Send("tap 10 1100", "drag 700 1100", "release", "tap 10 1100", "drag 700 1100", "release");
+			Assert.Contains("pos=(6.9, ", client.Show("MainCamera"));
+			client.Send("tap 10 1100", "drag 700 1100", "release");
+			Assert.Contains("pos=(0.0, ", client.Show("MainCamera"));
 			client.Send("click Canvas/KickoffButton");
 			client.WaitFor("FirstKickoffRPC");
 			owner.WaitFor("FirstKickoffRPC");
