@@ -22,7 +22,7 @@ public class GameManager : MonoBehaviour {
 	void Update () {
 		
 		//Androidのバックキーが押された時
-		if(Application.platform == RuntimePlatform.Android && Input.GetKey(KeyCode.Escape)){
+		if(Application.platform == RuntimePlatform.Android && Input.GetKeyDown(KeyCode.Escape)){
 			if(Application.loadedLevelName == Global.Scenes.GameMain.ToString()){
 				myCanvas.SetActive("GameBackMode",true);
 			}else if(Application.loadedLevelName == Global.Scenes.GameStart.ToString()){

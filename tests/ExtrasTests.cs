@@ -23,6 +23,7 @@ public class ExtrasTests
 		Player.Key(KeyCode.Escape);
 		Player.Frames(1);
 		Assert.Equal("GameStart", Player.Scene);
+		Assert.False(Player.QuitRequested);
 
 		Game.Server();
 		Game.Boot("GameRule");

@@ -29,7 +29,7 @@ namespace UnityEngine
 	{
 		internal static Vector3 pointer;
 		internal static bool held, wasHeld, down, up;
-		internal static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
+		internal static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>();
 		internal static float pinchDelta;
 		internal static bool pinching, pinchEnded;
 		internal static Vector3 lastPointer;
@@ -41,6 +41,7 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return button == 0 && down; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && up; }
 		public static bool GetKey(KeyCode key) { return keys.Contains(key); }
+		public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
 
 		internal static void BeginFrame()
 		{
@@ -52,6 +53,7 @@ namespace UnityEngine
 		internal static void EndFrame()
 		{
 			keys.Clear();
+			keysDown.Clear();
 			lastPointer = pointer;
 			if (pinchEnded) pinchEnded = false;
 			else if (pinching) { pinching = false; pinchEnded = true; }
@@ -62,6 +64,7 @@ namespace UnityEngine
 		{
 			held = wasHeld = down = up = pinching = pinchEnded = false;
 			keys.Clear();
+			keysDown.Clear();
 			pinchDelta = 0;
 		}
 	}

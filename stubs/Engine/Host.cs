@@ -147,10 +147,15 @@ namespace StandIn
 			Frames(1);
 		}
 
+		// A press of a key lasts three frames (0.1 s), as a finger's does; it is down on the first.
 		public static void Key(KeyCode key)
 		{
-			Input.keys.Add(key);
-			Frames(1);
+			Input.keysDown.Add(key);
+			for (int i = 0; i < 3; i++)
+			{
+				Input.keys.Add(key);
+				Frames(1);
+			}
 		}
 
 		// Sends the app to the background and back, as the device would.
