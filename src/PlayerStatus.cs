@@ -401,7 +401,7 @@ public class PlayerStatus : MonoBehaviour
 			Debug.Log("プレイヤー(攻撃側) 移動を開始 moveLength:" + moveLength + " selectMyNo:" + Global.selectMyNo);
 
 			// スタミナ消費　
-			nowPhysicalPower -= Vector3.Distance(transform.position, pieceMoveEndPos);	// 移動してない位置からの移動量なので正確には減らされないが、これでいい
+			nowPhysicalPower = Mathf.Max(0f, nowPhysicalPower - Vector3.Distance(transform.position, pieceMoveEndPos));	// 移動してない位置からの移動量なので正確には減らされないが、これでいい
 
 			// 初期化
 			nowPlayerHitBall = false; 									// 11人同期取るためにfalseに戻しておく
@@ -637,13 +637,13 @@ public class PlayerStatus : MonoBehaviour
 	// スタミナが半分以下なら徐々にキック力が下がっていく
 	private float DownForStamina(float normalPower)
 	{
-		// Above half stamina there is no reduction. With normalPower 20, stamina at 10 of 20
-		// returns 10 and stamina at 2 of 20 returns 2. So power drops by half at exactly half
-		// stamina.
+		// Above half stamina there is no reduction. Below, it grows as stamina falls: with
+		// normalPower 20, stamina at 10 of 20 returns 0 and stamina at 2 of 20 returns 8, down to
+		// half the power at no stamina.
 		if(nowPhysicalPower > maxStamina / 2) {	// 半分以上なら何もしない
 			return 0f;
 		}
-		return normalPower * (nowPhysicalPower / maxStamina); // 体力数値に割合でパワーを下げる
+		return normalPower * (0.5f - nowPhysicalPower / maxStamina); // 体力数値に割合でパワーを下げる
 	}
 
 	// 疲れていたら移動時間が長くなる

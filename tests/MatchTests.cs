@@ -483,9 +483,14 @@ public class MatchTests
 			return length;
 		};
 		float fresh = reach(3);
-		typeof(PlayerStatus).GetField("nowPhysicalPower", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-			.SetValue(Game.Piece("myPiece2").GetComponent<PlayerStatus>(), 4f);
-		Assert.Equal(0.8f, reach(2) / fresh, 2);
+		var stamina = typeof(PlayerStatus).GetField("nowPhysicalPower", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+		stamina.SetValue(Game.Piece("myPiece2").GetComponent<PlayerStatus>(), 4f);
+		Assert.Equal(0.7f, reach(2) / fresh, 2);
+		// A move longer than the stamina left empties the gauge and no more.
+		stamina.SetValue(Game.Piece("myPiece2").GetComponent<PlayerStatus>(), 0.5f);
+		Game.Flick(2, Global.MyPiece(2).position + new Vector3(-3f, 0f, 1f));
+		Player.Frames(2);
+		Assert.Equal(0.484f, Game.Piece("myPiece2/StaminaGauge").renderer.materials[0].mainTextureOffset.x, 2);
 	}
 
 	[Fact]
