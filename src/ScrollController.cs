@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
-public class ScrollController : MonoBehaviour, IEndDragHandler, IInitializePotentialDragHandler
+public class ScrollController : MonoBehaviour, IEndDragHandler, IBeginDragHandler
 {
     public enum ScrollState { Wait, BeginDrag, EndDrag }
     
@@ -32,9 +32,9 @@ public class ScrollController : MonoBehaviour, IEndDragHandler, IInitializePoten
             scrollRect.verticalNormalizedPosition = 1.0f;
     }
 
-    public void OnInitializePotentialDrag(PointerEventData eventData)
+    public void OnBeginDrag(PointerEventData eventData)
     {
-        // Set on press, before the drag threshold, so pinning stops at first touch.
+        // Set when a drag begins, before the view moves; a tap without a drag keeps the pinning.
         state = ScrollState.BeginDrag;
     }
 

@@ -186,6 +186,10 @@ public class MyPageTests
 		var scroll = Game.Get<ScrollRect>("Canvas/NewsPanel/ScrollView");
 		scroll.verticalNormalizedPosition = 0.5f;
 		Assert.Equal(1f, scroll.verticalNormalizedPosition);
+		Player.Press("Canvas/NewsPanel/ScrollView");
+		Player.Release();
+		scroll.verticalNormalizedPosition = 0.5f;
+		Assert.Equal(1f, scroll.verticalNormalizedPosition);
 		Player.Slide("Canvas/NewsPanel/ScrollView", 0.3f);
 		Player.Frames(1);
 		Assert.Equal(0.3f, scroll.verticalNormalizedPosition);

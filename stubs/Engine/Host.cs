@@ -60,7 +60,8 @@ namespace StandIn
 			return null;
 		}
 
-		// Holds a press on a UI element (its pointer-down binding) until Release.
+		// Holds a press on a UI element (its pointer-down binding, and the start of a possible
+		// drag, as Unity's EventSystem sends them) until Release.
 		public static string Press(string path)
 		{
 			string refusal = Refusal(path, out GameObject go);
@@ -68,6 +69,7 @@ namespace StandIn
 			pressed = go;
 			EventSystem.pointerOverUI = true;
 			go.GetComponent<EventTrigger>()?.pointerDown.Invoke(null);
+			foreach (IInitializePotentialDragHandler h in go.GetComponents<IInitializePotentialDragHandler>()) h.OnInitializePotentialDrag(new PointerEventData(EventSystem.current));
 			Frames(1);
 			return null;
 		}
@@ -96,6 +98,7 @@ namespace StandIn
 			{
 				var data = new PointerEventData(EventSystem.current);
 				foreach (IInitializePotentialDragHandler h in go.GetComponents<IInitializePotentialDragHandler>()) h.OnInitializePotentialDrag(data);
+				foreach (IBeginDragHandler h in go.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(data);
 				scroll.verticalNormalizedPosition = value;
 				foreach (IEndDragHandler h in go.GetComponents<IEndDragHandler>()) h.OnEndDrag(data);
 			}

@@ -109,6 +109,7 @@ namespace UnityEngine.EventSystems
 
 	public interface IEndDragHandler { void OnEndDrag(PointerEventData eventData); }
 	public interface IInitializePotentialDragHandler { void OnInitializePotentialDrag(PointerEventData eventData); }
+	public interface IBeginDragHandler { void OnBeginDrag(PointerEventData eventData); }
 
 	// Press and release bindings of a UI element, as Unity's EventTrigger holds them.
 	public class EventTrigger : Behaviour
