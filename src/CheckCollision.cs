@@ -151,7 +151,7 @@ public class CheckCollision : MonoBehaviour {
 			else if (ownerTag == Global.MyPieceTag() && collisionTag == "ball") {
 				DefenseMeCollisionBall(ownerName);
 			}
-            else if (ownerTag == Global.MyPieceTag()) {
+            else if (ownerTag == Global.MyPieceTag() && Global.IsPieceTag(collisionTag)) {
 				Debug.Log("CC:守備側の自コマが他のコマに衝突");
                 ReflectPieceGeneral(collision);
 			}

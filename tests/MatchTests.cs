@@ -309,6 +309,15 @@ public class MatchTests
 		Assert.Contains(Game.Log, l => l.StartsWith("GoalCollide ボールとゴールバー衝突時"));
 		Assert.True(Global.ball.position.z < 5.5f);
 		Assert.Equal(0, Global.playerScore);
+
+		// My defender running into my goal frame leaves the frame where it stands.
+		Kickoff();
+		Global.noTouchTime = 9.9f;
+		Player.Frames(5);
+		Place(Game.Piece("myPiece1"), -1.5f, -5.0f);
+		Game.Flick(1, new Vector3(-1.05f, 0f, -6.2f));
+		Player.Frames(40);
+		Assert.Equal(new Vector3(-1.05f, 0.3f, -6f), Game.Piece("GoalFrameOwnerLeft").position);
 	}
 
 	[Fact]
