@@ -321,20 +321,20 @@ public class GameStart : MonoBehaviour {
 					Debug.Log("体力は全回復しています");
 					Global.gameEnergy = Global.maxEnergy;
 					Global.nextEnergyTime = -99999f;
-					nextEnergyTimeText.text = null;
-					energyBar.value = Global.gameEnergy;
+					if(nextEnergyTimeText != null) nextEnergyTimeText.text = null;
+					if(energyBar != null) energyBar.value = Global.gameEnergy;
 				}else{
 					var dict = Json.Deserialize(www.text) as Dictionary<string,object>;
 					Debug.Log("gameEnergy:"+dict["gameEnergy"]+" nextEnergyTime:「"+dict["nextEnergyTime"]+"」");
 					Global.gameEnergy = (long)dict["gameEnergy"];
-					energyBar.value = Global.gameEnergy;
+					if(energyBar != null) energyBar.value = Global.gameEnergy;
 					//次のゲームまで体力が回復しきらない場合
 					if(Global.gameEnergy < Global.maxEnergy){
 						Global.nextEnergyTime = float.Parse(dict["nextEnergyTime"].ToString());
-						nextEnergyTimeText.text = dict["nextEnergyTime"].ToString();
+						if(nextEnergyTimeText != null) nextEnergyTimeText.text = dict["nextEnergyTime"].ToString();
 					}else{
 						Global.nextEnergyTime = -99999f;
-						nextEnergyTimeText.text = null;
+						if(nextEnergyTimeText != null) nextEnergyTimeText.text = null;
 					}	
 				}
 			}else{

@@ -117,6 +117,18 @@ public class MyPageTests
 		Player.Frames(305);
 		Assert.Equal(5f, Game.Get<Slider>("Canvas/Header/GameEnergy").value);
 		Assert.Equal(-99999f, Global.nextEnergyTime);
+
+		// The countdown goes on on the start screen, which shows no energy.
+		Game.Click("Canvas/MypageTabImage/Tab1");
+		Game.Click("Canvas/CPUTab/Start");
+		Player.Frames(3);
+		Launch(data);
+		Game.Click("Canvas/Header/Back");
+		now = now.AddSeconds(10);
+		Player.Frames(305);
+		Assert.Equal(5, Global.gameEnergy);
+		Assert.Equal(-99999f, Global.nextEnergyTime);
+		Game.NoException();
 	}
 
 	[Fact]
