@@ -313,7 +313,7 @@ public class CpuProcess : MonoBehaviour
                         {
                             RaycastHit hit;
                             // fanAngleの角度に1/2合わせる
-                            float fanAngle = degree + 0.017453292f * i / 2f;
+                            float fanAngle = degree + Mathf.Deg2Rad * i / 2f;
                             // 円分を細かくカット
                             Vector3 direction = new Vector3(
                                                    Mathf.Cos(fanAngle),
