@@ -303,11 +303,11 @@ public class CpuProcess : MonoBehaviour
                         float targetAngle_ball = 180f;
                         float targetAngle_ball_notX = 180f;
 
-                        Vector3 ball2_ball = new Vector3(ballVec.x, 0f, ballVec.z);
-                        ball2_ball.Normalize();
-                        float degree = Mathf.Atan2(ball2_ball.z, ball2_ball.x);
-                        Rigidbody goalkickPieceRigidbody = selectVsTransform.gameObject.GetComponent<Rigidbody>();
-                        Debug.Log("=== CPUの攻撃方向決定処理を開始 aimVec:" + aimVec + " degree:" + degree + " direction:" + ball2_ball);
+                        Vector3 ballDirection = new Vector3(ballVec.x, 0f, ballVec.z);
+                        ballDirection.Normalize();
+                        float degree = Mathf.Atan2(ballDirection.z, ballDirection.x);
+                        Rigidbody selectVsRigidbody = selectVsTransform.gameObject.GetComponent<Rigidbody>();
+                        Debug.Log("=== CPUの攻撃方向決定処理を開始 aimVec:" + aimVec + " degree:" + degree + " direction:" + ballDirection);
                         // ボールが当たると予測されるベクトルを扇形に繰り返し算出する
                         for (float i = -30; i < 30f; i += 1f)
                         {
@@ -321,13 +321,13 @@ public class CpuProcess : MonoBehaviour
                                                    Mathf.Sin(fanAngle)
                                                );
                             // 向きと交差上にあるボールの座標を取得
-                            if (goalkickPieceRigidbody.SweepTest(direction, out hit, 100) &&
+                            if (selectVsRigidbody.SweepTest(direction, out hit, 100) &&
                                 hit.collider.gameObject.tag == "ball")
                             {
                                 // targetVec is the direction from the contact point to the ball.
                                 // MovePosition takes effect only at the physics step, so the point
                                 // is read from the hit.
-                                goalkickPieceRigidbody.MovePosition(hit.point);
+                                selectVsRigidbody.MovePosition(hit.point);
                                 Vector3 targetVec = CpuPos - hit.point;
                                 
                                 // ボールに向かうベクトルaimVecと標的に向かうベクトルtargetVecとの
@@ -357,7 +357,7 @@ public class CpuProcess : MonoBehaviour
 
                                 // Puts the piece back after each probe so the next sweep starts
                                 // from its real position.
-                                goalkickPieceRigidbody.MovePosition(selectVsTransform.position);
+                                selectVsRigidbody.MovePosition(selectVsTransform.position);
                                 
                             }
                             else

@@ -26,7 +26,7 @@ public class FingerAction : MonoBehaviour {
 			}
 		};
 		
-		System.Action onTouches = () => {
+		System.Action onRelease = () => {
 			// The UI and piece flags are cleared only on release, so a drag that started on the UI
 			// or on a piece stays blocked until the finger lifts.
 			nowUGuiTouch = false;
@@ -39,12 +39,12 @@ public class FingerAction : MonoBehaviour {
         	if(Input.GetTouch(0).phase == TouchPhase.Moved) {
         	    onTouch();
         	} else if(Input.GetTouch(0).phase == TouchPhase.Ended) {
-        	    onTouches();
+        	    onRelease();
         	}
         } else if (Input.GetMouseButton(0)) { // タッチされている場合
 			onTouch();
 		} else if (Input.GetMouseButtonUp(0)) {
-			onTouches();
+			onRelease();
 		}
     }
 	
@@ -80,13 +80,13 @@ public class FingerAction : MonoBehaviour {
 			return;
 		}
 		
-        float pinode = gesture.Gap;
+        float pinchGap = gesture.Gap;
         float deltaY = -gesture.Delta;
 		
         GameObject camera = GameObject.FindGameObjectWithTag("MainCamera");
 		Vector3 cameraPos = camera.transform.position;
 		
-        if(pinode > 0.001f) {
+        if(pinchGap > 0.001f) {
 			// Height is held roughly between 1.5 and 5; one step can overshoot the bound by at
 			// most delta/100, and the next step in that direction is then refused.
 			if(0 < deltaY && cameraPos.y < 5 || deltaY < 0 && 1.5 < cameraPos.y) {

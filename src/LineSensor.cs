@@ -5,8 +5,8 @@ public class LineSensor : MonoBehaviour
   // 任意のタッチラインに触れたかどうか判定
     void OnTriggerEnter(Collider collision)
     {
-        string colNo = collision.gameObject.name;
-        Debug.Log("ラインに侵入 対象名："+colNo + " gameActive:"+Global.isGameActive + " first:"+Global.isFirstReturnKick );
+        string colName = collision.gameObject.name;
+        Debug.Log("ラインに侵入 対象名："+colName + " gameActive:"+Global.isGameActive + " first:"+Global.isFirstReturnKick );
 
 
         // A ball crossing counts only in active play and not during the first return kick. Any
@@ -17,7 +17,7 @@ public class LineSensor : MonoBehaviour
         }
 
         //選択中の自分のコマ以外は、ライン接触時の処理を行わない
-        if(colNo != "myPiece"+Global.selectMyNo ){
+        if(colName != "myPiece"+Global.selectMyNo ){
             Debug.Log("処理条件を満たさず。終了 Global.selectMyNo:"+Global.selectMyNo );
             return ;
         }
