@@ -542,7 +542,6 @@ public class ButtonActions : MonoBehaviour
 
 	public void InputRoomNum(int i){
 		Debug.Log ("Global.roomNum 変更前："+Global.roomNum);
-		int roomNumTemp = Global.roomNum;
 		// An input of -1 clears the room number. Negative means empty, so the first digit replaces
 		// it.
 		if (i == -1) {
@@ -551,13 +550,13 @@ public class ButtonActions : MonoBehaviour
 		}
 		// Once the value reaches 10000 (five digits), further digits are ignored. For example,
 		// 1234 followed by 5 gives 12345, and after that nothing changes.
-		if(roomNumTemp >= 10000){
+		if(Global.roomNum >= 10000){
 			return;
 		}
 		if (Global.roomNum < 0) {
 			Global.roomNum = i;
 		} else {
-			Global.roomNum = 10 * roomNumTemp + i;
+			Global.roomNum = 10 * Global.roomNum + i;
 		}
 		Debug.Log ("Global.roomNum 変更後："+Global.roomNum);
 	}

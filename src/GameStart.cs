@@ -273,8 +273,8 @@ public class GameStart : MonoBehaviour {
 				PlayerPrefs.SetString("gameScore",Global.gameScore.ToString());
 				PlayerPrefs.SetString("nextNeedScore",Global.nextNeedScore.ToString());
 				
-				energyBar.maxValue = (float)Global.maxEnergy;
-				energyBar.value = (float)Global.gameEnergy;
+				energyBar.maxValue = Global.maxEnergy;
+				energyBar.value = Global.gameEnergy;
 				
 				if(Application.loadedLevelName == Global.Scenes.GameMypage.ToString()){
 					GameObject.Find("GameRank/UserLeague").GetComponent<Text>().text = Global.nowLeague;

@@ -533,8 +533,6 @@ public class PlayerStatus : MonoBehaviour
 	// サイドラインを超えていたらサイドラインに移動し直す
 	private void RelocatePlayerPos()
 	{
-		Transform[] datas    = new Transform[11];
-
 		GameObject[] manPiece = GameObject.FindGameObjectsWithTag(Global.MyPieceTag());
 		foreach(GameObject piece in manPiece) {
 			Vector3 pos = piece.transform.position;
