@@ -545,10 +545,10 @@ public class Foul : MonoBehaviour {
 			// The ball is clamped to the touchline at x ±3.88; at exactly x = 0 it is left where
 			// it is.
 			if(Global.ball.position.x < 0) {
-				Global.ball.position = new Vector3(-3.88f, 0.03f, throwinLineZ);
+				Global.ball.position = new Vector3(-Global.FieldHalfWidth, 0.03f, throwinLineZ);
 				Debug.Log("ボール位置を左サイドにセット pos:(" + Global.ball.position.x + ", y, " +  Global.ball.position.z + ")");
 			} else if(Global.ball.position.x > 0) {
-				Global.ball.position = new Vector3(3.88f, 0.03f, throwinLineZ);
+				Global.ball.position = new Vector3(Global.FieldHalfWidth, 0.03f, throwinLineZ);
 				Debug.Log("ボール位置を右サイドにセット pos:(" + Global.ball.position.x + ", y, " +  Global.ball.position.z + ")");
 			}
 			#endregion
