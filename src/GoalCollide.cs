@@ -32,6 +32,10 @@ public class GoalCollide : MonoBehaviour {
             Global.nowMoveBall = true ;
             BallMove( target );
         }
+        else if( target.tag == Global.VsPieceTag() && Global.nowCpuTweenActive ){
+            // A CPU piece hit the frame while the CPU moves: the move ends here, as its tween's oncomplete would end it.
+            Global.ball.SendMessage("StopCPU");
+        }
 
         // 擬似バウンド等の処理は、ゲーム進行処理に任せる
         // フィールドに戻してからはじく処理等

@@ -318,6 +318,18 @@ public class MatchTests
 		Game.Flick(1, new Vector3(-1.05f, 0f, -6.2f));
 		Player.Frames(40);
 		Assert.Equal(new Vector3(-1.05f, 0.3f, -6f), Game.Piece("GoalFrameOwnerLeft").position);
+
+		// A CPU piece running into the frame ends the CPU's move there, and the turn comes back to me.
+		Kickoff();
+		Global.noTouchTime = 9.9f;
+		Player.Frames(5);
+		Transform cpu = Global.VsPiece(5);
+		Place(cpu, 1.05f, -4.8f);
+		Global.selectVsNo = 5;
+		Global.CpuMoveTween(cpu.gameObject, new Vector3(1.05f, cpu.position.y, -6.8f), 2f, Global.ball.gameObject);
+		Global.nowCpuTweenActive = Global.nowMoveOpponent = Global.isMyTurnMoveOneOver = true;
+		Player.Frames(60);
+		Assert.Equal(Global.Side.My, Global.gameSide);
 	}
 
 	[Fact]
